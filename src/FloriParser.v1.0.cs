@@ -624,7 +624,7 @@ namespace Fendemex.Tools.QuanoVan
 				throw new Exception(string.Format("Pager {0}: Falscher Wert für Profile-Typ: {1}", pager.PagerId, profileType));
 			}
 
-			result.Type = profileType == "w" ? Profile.profileTypes.httWhisper : Profile.profileTypes.httSpeek;
+			result.Type = profileType == "w" ? Profile.profileTypes.profSelect : Profile.profileTypes.profToggle;
 
 			string profileNumberStr = GetTextForPos(pRow, pColumn + 1);
 			int profileNumber;

@@ -723,7 +723,7 @@ namespace Fendemex.Tools.QuanoVan
 				throw new Exception(String.Format("Pager {0}: Falscher Wert für Profile-Typ: {1}", pager.PagerId, type));
 			}
 
-			result.Type = type == "w" ? Profile.profileTypes.pmWeek : Profile.profileTypes.pmSpecial;
+			result.Type = type == "w" ? Profile.profileTypes.profSelect : Profile.profileTypes.profToggle;
 
 			// parse number
 			string number = GetTextForPos(pRow, pColumn + 1);

@@ -772,7 +772,7 @@ namespace Fendemex.Tools.QuanoVan
             if (profileType != "w" && profileType != "s")
                 throw new Exception(string.Format("Pager '{0}' ({1},{2}): Falscher Wert für Profile-Typ ('{3}') oder kein \"Ende\"", pager.PagerId, pRow, pColumn, profileType));
 
-            result.Type = profileType == "w" ? Profile.profileTypes.Wanderweck : Profile.profileTypes.Sondersufe;
+            result.Type = profileType == "w" ? Profile.profileTypes.profSelect : Profile.profileTypes.profToggle;
 
             string profileNr = GetTextForPos(pRow, pColumn + 1);
             int nr;

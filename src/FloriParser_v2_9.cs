@@ -728,7 +728,7 @@ namespace Fendemex.Tools.QuanoVan
             {
                 throw new Exception(String.Format("Pager '{0}' ({1},{2}): Falscher Wert für Profile-Typ ('{3}') oder kein \"Ende\"", pager.PagerId, pRow, pColumn, profileTypeStr));
             }
-            result.Type = (profileTypeStr == "w") ? Profile.profileTypes.Wochenprofil : Profile.profileTypes.Sonderprofil;
+            result.Type = (profileTypeStr == "w") ? Profile.profileTypes.profSelect : Profile.profileTypes.profToggle;
 
             string profileNumberStr = GetTextForPos(pRow, pColumn + 1);
             int profileNumber;

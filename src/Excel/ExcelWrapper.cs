@@ -131,8 +131,8 @@ namespace Fendemex.Tools.QuanoVan.Excel
                 rslt.name = null;
             }
             // Only the resolved range is released; the worksheet reference is left to the garbage
-            // collector.
-            if (range != null) Marshal.FinalReleaseComObject(range);
+            // collector. Only COM objects can be released; the Excel stand-in's ranges are not.
+            if (range != null && Marshal.IsComObject(range)) Marshal.FinalReleaseComObject(range);
             return rslt;
         }
 
@@ -207,7 +207,7 @@ namespace Fendemex.Tools.QuanoVan.Excel
                 // A multi-cell range yields a 1-based object array, index 0 unused; a single used
                 // cell returns a scalar, and this cast then throws.
                 var values = (object[,]) range.get_Value(XlRangeValueDataType.xlRangeValueDefault);
-                Marshal.FinalReleaseComObject(range);
+                if (Marshal.IsComObject(range)) Marshal.FinalReleaseComObject(range);
                 range = null;
                 var valueY = values.GetUpperBound(0);
                 var valueX = values.GetUpperBound(1);
