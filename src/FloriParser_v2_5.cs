@@ -230,10 +230,10 @@ namespace Fendemex.Tools.QuanoVan
             result.Add(new FixText("PROGRAM ERROR: INDEX 0 MUST NOT BE USED", true));
             int r = 2;
 			// Reads a fixed window of 9999 data rows starting at row 2; the list ends at the first
-			// empty text cell.
+			// empty text cell or after the last used row.
 			int rMax = r + 9999 - 1;
 			string[,] ary = excel.SheetToValueArray(1, rMax, 4, false, 1, 1);
-			while (!String.IsNullOrEmpty(ary[r, 3]))
+			while (r <= ary.GetUpperBound(0) && !String.IsNullOrEmpty(ary[r, 3]))
 			{
 				string fixText = FixFixText(ary[r, 3]);
 				string lineFeed = ary[r, 4].Trim();

@@ -280,10 +280,10 @@ namespace Fendemex.Tools.QuanoVan
             fixTexts.Add(new FixText("PROGRAM ERROR: INDEX 0 MUST NOT BE USED", true));
 
             // The rows are read in one bulk call directly from the file rather than from
-            // SheetData; the list ends at the first row with an empty text cell.
+            // SheetData; the list ends at the first row with an empty text cell or after the last row.
             string[,] fixTextListValues = excel.SheetToValueArray(1, last, 4, false, 1, 1);
             int row = first;
-            while (!String.IsNullOrEmpty(fixTextListValues[row, 3]))
+            while (row <= fixTextListValues.GetUpperBound(0) && !String.IsNullOrEmpty(fixTextListValues[row, 3]))
             {
                 string fixText = FixFixText(fixTextListValues[row, 3]);
 

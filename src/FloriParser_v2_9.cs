@@ -243,7 +243,7 @@ namespace Fendemex.Tools.QuanoVan
             int fixColumnBoundry = fixTexte.GetUpperBound(1);
 
             // parse the GlobalFixText worksheet and retrieve the text for the PagerFixTextIndex
-            for (int fix = FixTextColumn; fix <= fixColumnBoundry && String.IsNullOrEmpty(fixTexte[row, fix]) == false; fix++)
+            for (int fix = FixTextColumn; fix <= fixColumnBoundry && String.IsNullOrEmpty(fixTexte[FixTextRow, fix]) == false; fix++)
             {
                 string txt = fixTexte[FixTextRow, fix];
                 // A trailing space is added here and to each RIC's fixed text in ParseSubRIC.

@@ -30,7 +30,7 @@ namespace Fendemex.Tools.QuanoVan
                     var resolvedNames = ew.ResolveNames(names);
                     // The mere presence of the defined name separates 2.5 from 1.0; its cell
                     // content is not read.
-                    if (resolvedNames[versionName].pos != null)
+                    if (resolvedNames.ContainsKey(versionName))
                         return "2.5";
                     return "1.0";
                 }
