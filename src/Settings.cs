@@ -99,8 +99,8 @@ namespace Fendemex.Tools.QuanoVan
         private Boolean _outputForTUT = false;
 
         /// <summary>
-        /// Deep-copies lists of pager types and test pagers so the target can be edited without
-        /// touching the source. Throws if any source list is null.
+        /// Deep-copies lists of pager types, version descriptions and test pagers so the target can
+        /// be edited without touching the source. Throws if any source list is null.
         /// </summary>
         public static void Assign(Settings from, Settings to)
         {
@@ -118,6 +118,13 @@ namespace Fendemex.Tools.QuanoVan
             }
 
             to.MaxPagersPerOutputFile = from.MaxPagersPerOutputFile;
+            to.VersionDescriptions = new List<VersionDescription>();
+            foreach (VersionDescription vd in from.VersionDescriptions)
+            {
+                VersionDescription newVersionDescription = new VersionDescription();
+                VersionDescription.Assign(vd, newVersionDescription);
+                to.VersionDescriptions.Add(newVersionDescription);
+            }
             to.CheckDataPositionsBySheetVersion = from.CheckDataPositionsBySheetVersion;
             to.UseDataPositionsBySheetVersion = from.UseDataPositionsBySheetVersion;
 
@@ -135,6 +142,7 @@ namespace Fendemex.Tools.QuanoVan
 
             to.OutputForTUT = from.OutputForTUT;
             to.TUTSettingsPath = from.TUTSettingsPath;
+            to.AllowEmptyRICParams = from.AllowEmptyRICParams;
 
             to.OutputPrefix = from.OutputPrefix;
 
