@@ -525,7 +525,9 @@ namespace Fendemex.Tools.QuanoVan
 
         private void BtnOpenCsvClick(object sender, EventArgs e)
         {
-            Process.Start("explorer.exe", _outputDir);
+            // Quoted, so that a path with spaces or backslashes (output prefix ".\") reaches the
+            // program as one argument.
+            Process.Start("explorer.exe", "\"" + _outputDir + "\"");
         }
 
         private void TxtExcelInputFileDoubleClick(object sender, EventArgs e)
