@@ -119,7 +119,7 @@ namespace Microsoft.Office.Interop.Excel
 
     public class Worksheet
     {
-        private static readonly Regex Address = new Regex(@"^\$?([A-Za-z]{1,3})\$?(\d+)$");
+        private static readonly Regex Address = new Regex(@"^\$?[A-Za-z]{1,3}\$?\d+$");
 
         internal IWorkbook Book { get; private set; }
         internal ISheet Sheet { get; private set; }
@@ -170,8 +170,7 @@ namespace Microsoft.Office.Interop.Excel
             if (cell is CellRange)
                 return (CellRange)cell;
             var text = (string)cell;
-            var match = Address.Match(text);
-            if (match.Success)
+            if (Address.IsMatch(text))
             {
                 var reference = new CellReference(text.Replace("$", ""));
                 return new CellRange(this, reference.Row + 1, reference.Col + 1, 1, 1);

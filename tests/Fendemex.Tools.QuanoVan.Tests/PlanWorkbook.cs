@@ -59,7 +59,7 @@ namespace Fendemex.Tools.QuanoVan.Tests
     /// <summary>The conversion as the main window runs it for one sheet, and its output read back.</summary>
     public static class Conversion
     {
-        public static UnifiedFloriFormat Parse(string inputFile, string sheetName, string version, List<string> log = null)
+        public static UnifiedFloriFormat Parse(string inputFile, string sheetName, string version)
         {
             string[,] sheetContent;
             using (var excel = new ExcelWrapper())
@@ -70,8 +70,6 @@ namespace Fendemex.Tools.QuanoVan.Tests
             var parser = ParserFactory.GetParserFor(inputFile, sheetContent, version);
             parser.SheetData = sheetContent;
             parser.InputFileName = inputFile;
-            if (log != null)
-                parser.LoggingMessage += log.Add;
             return parser.Parse();
         }
 

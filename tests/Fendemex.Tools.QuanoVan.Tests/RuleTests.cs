@@ -10,10 +10,10 @@ namespace Fendemex.Tools.QuanoVan.Tests
     /// <summary>The checks, errors and output rules that the conversion jobs rest on.</summary>
     public class RuleTests
     {
-        private static UnifiedFloriFormat ParsedPlan2_8(TempFolder folder, List<string> log = null)
+        private static UnifiedFloriFormat ParsedPlan2_8(TempFolder folder)
         {
             new Converter();
-            return Conversion.Parse(Plans.Version2_8(folder.Path), "Plan", "2.8", log);
+            return Conversion.Parse(Plans.Version2_8(folder.Path), "Plan", "2.8");
         }
 
         public static IEnumerable<object[]> ValidateErrors()
