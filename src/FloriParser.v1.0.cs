@@ -489,9 +489,9 @@ namespace Fendemex.Tools.QuanoVan
 			int row = cpyPos.Row + 25;
 			int maxRow = _sheetData.GetUpperBound(0);
 
-			// Stops before the last sheet row, so an "x" in that row is never recorded; selections
-			// store absolute sheet rows, which ParseProfile matches against its profile row.
-			while (row < maxRow)
+			// Scans down to the last sheet row; selections store absolute sheet rows, which
+			// ParseProfile matches against its profile row.
+			while (row <= maxRow)
 			{
 				if (GetTextForPos(row, cpyPos.Column).ToLower() == "x")
 				{

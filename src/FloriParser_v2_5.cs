@@ -257,17 +257,19 @@ namespace Fendemex.Tools.QuanoVan
 				r++;
 			}
 
-            OnLoggingMessage(String.Format("{0} Fixtexte gefunden.", result.Count));
+            OnLoggingMessage(String.Format("{0} Fixtexte gefunden.", result.Count - 1));
 
             _uff.FixTexts = result;
 		}
 
 		private void ResolveNamesAndParseFixTextList()
 		{
-			ExcelWrapper excel = new ExcelWrapper();
-			excel.Open(_inputFileName);
-			ResolveNames(excel);
-			ParseFixTextList(excel);
+			using (ExcelWrapper excel = new ExcelWrapper())
+			{
+				excel.Open(_inputFileName);
+				ResolveNames(excel);
+				ParseFixTextList(excel);
+			}
 		}
 
 
@@ -582,9 +584,9 @@ namespace Fendemex.Tools.QuanoVan
 			int r = yPos.Row + 25;
 			int rMax = SheetData.GetUpperBound(0);
 			// Each row marked "x" is stored by its sheet row number; profiles later pick their
-			// RICs by matching that row. Rows from r up to but not including the last sheet row
-			// are scanned, so the last row is never checked.
-			while (r < rMax)
+			// RICs by matching that row. Rows from r up to and including the last sheet row are
+			// scanned.
+			while (r <= rMax)
 			{
 				if (GetTextForPos(r, yPos.Column).ToLower() == "x")
 				{
@@ -606,8 +608,9 @@ namespace Fendemex.Tools.QuanoVan
 
 			ExcelPosition lgm = new ExcelPosition(_resolvedNames[nmLGMaske].pos);
 			string onOrOff = GetTextForPos(lgm).ToLower();
-			// The LG mask counts as on when the cell contains "ein" anywhere, in any letter case.
-			_uff.LGMaskOn = onOrOff.IndexOf("ein") >= 0;
+			// The LG mask counts as on when the cell contains "ein" anywhere, in any letter case,
+			// but not as part of "nein".
+			_uff.LGMaskOn = onOrOff.IndexOf("ein") >= 0 && onOrOff.IndexOf("nein") < 0;
 
 			ExcelPosition ricPos = new ExcelPosition(_resolvedNames[nmFirstRICPos].pos);
 			_uff.RICs = new List<RIC>();

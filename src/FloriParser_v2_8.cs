@@ -302,16 +302,18 @@ namespace Fendemex.Tools.QuanoVan
                 ++row;
             }
 
-            OnLoggingMessage(string.Format("{0} Fixtexte gefunden.", fixTexts.Count));
+            OnLoggingMessage(string.Format("{0} Fixtexte gefunden.", fixTexts.Count - 1));
             _uff.FixTexts = fixTexts;
         }
 
         private void ResolveNamesAndParseFixTextList()
         {
-            ExcelWrapper excel = new ExcelWrapper();
-            excel.Open(_inputFileName);
-            ResolveNames(excel);
-            ParseFixTextList(excel);
+            using (ExcelWrapper excel = new ExcelWrapper())
+            {
+                excel.Open(_inputFileName);
+                ResolveNames(excel);
+                ParseFixTextList(excel);
+            }
         }
 
         /// <summary>
@@ -644,9 +646,9 @@ namespace Fendemex.Tools.QuanoVan
             ret.Selections = new List<int>();
             int currentRow = ric.Row + OffsetRicPos_Selections;
             int lastRow = _sheetData.GetUpperBound(0);
-            // Scans every row below the selection start except the last sheet row; the row numbers
-            // stored here are later matched against profile SheetRow values.
-            while (currentRow < lastRow)
+            // Scans every row below the selection start down to the last sheet row; the row
+            // numbers stored here are later matched against profile SheetRow values.
+            while (currentRow <= lastRow)
             {
                 if (GetTextForPos(currentRow, ric.Column).ToLower() == "x")
                     ret.Selections.Add(currentRow);
@@ -666,9 +668,9 @@ namespace Fendemex.Tools.QuanoVan
 
             ExcelPosition lgMaskPos = new ExcelPosition(_resolvedNames[nmLGMaske].pos);
             string lgMaskStr = GetTextForPos(lgMaskPos).ToLower();
-            // Any text containing "ein" (e.g. "Ein", "LG-Maske ein") switches the mask on;
-            // comparison is on the lower-cased text.
-            _uff.LGMaskOn = (lgMaskStr.IndexOf("ein") >= 0);
+            // Any text containing "ein" (e.g. "Ein", "LG-Maske ein"), but not "nein", switches the
+            // mask on; comparison is on the lower-cased text.
+            _uff.LGMaskOn = (lgMaskStr.IndexOf("ein") >= 0 && lgMaskStr.IndexOf("nein") < 0);
 
             _uff.RICs = new List<RIC>();
             _uff.SingleRICTemplate = new List<RIC>();
@@ -693,7 +695,10 @@ namespace Fendemex.Tools.QuanoVan
                         // The frame number sits one row above the RIC number; a bad value only
                         // logs a warning and leaves frame at -1.
                         if (!int.TryParse(GetTextForPos(firstRICPos.Row - 1, firstRICPos.Column), out frame))
+                        {
+                            frame = -1;
                             OnLoggingMessage(string.Format("Achtung: Kann Frame-Nr. von RIC {0} nicht parsen!", ricName));
+                        }
                     }
 
                     ExcelPosition subRICPos = new ExcelPosition(firstRICPos);

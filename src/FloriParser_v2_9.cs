@@ -253,17 +253,19 @@ namespace Fendemex.Tools.QuanoVan
                 bool enhanced = false;
                 fixtextList.Add(new FixText(txt, enhanced));
             }
-            OnLoggingMessage(String.Format("{0} Fixtexte gefunden.", fixtextList.Count));
+            OnLoggingMessage(String.Format("{0} Fixtexte gefunden.", fixtextList.Count - 1));
             _uff.FixTexts = fixtextList;
         }
 
         private void ResolveNamesAndParseFixTextList()
         {
-            ExcelWrapper excel = new ExcelWrapper();
-            excel.Open(_inputFileName);
+            using (ExcelWrapper excel = new ExcelWrapper())
+            {
+                excel.Open(_inputFileName);
 
-            ResolveNames(excel);
-            ParseFixTextList(excel);
+                ResolveNames(excel);
+                ParseFixTextList(excel);
+            }
         }
 
         private void ParseVersion()
@@ -603,7 +605,7 @@ namespace Fendemex.Tools.QuanoVan
             // Records the sheet rows marked "x" in this column below the selection offset.
             // Profiles later pick their RICs by matching their own SheetRow against these rows.
             List<int> selections = new List<int>(); // March14
-            for (int index = typePos.Row + OffsetRicPos_Selections; index < _sheetData.GetUpperBound(0); index++) // March14
+            for (int index = typePos.Row + OffsetRicPos_Selections; index <= _sheetData.GetUpperBound(0); index++) // March14
             {
                 string tmpString = GetTextForPos(index, typePos.Column);
                 if (tmpString.ToLower() == "x")
@@ -627,9 +629,9 @@ namespace Fendemex.Tools.QuanoVan
             // Zunächst feststellen, ob LG-Maske ein- oder ausgeschaltet ist
             ExcelPosition lgPos = new ExcelPosition(_resolvedNames["LGMaske"].pos);
             string ergString = GetTextForPos(lgPos).ToLower();
-            // Checks whether the lowercased cell contains "ein". For example, "Ein" and "LG-Maske
-            // ein" both turn the mask on.
-            _uff.LGMaskOn = (ergString.IndexOf("ein") >= 0);
+            // Checks whether the lowercased cell contains "ein" but not "nein". For example, "Ein"
+            // and "LG-Maske ein" both turn the mask on, "Nein" does not.
+            _uff.LGMaskOn = (ergString.IndexOf("ein") >= 0 && ergString.IndexOf("nein") < 0);
 
             // Lese die RICs ein
             // Mehrfachadressierbare RICs und Einzel-RIC-Vorlagen (Spalte AP.....)

@@ -22,8 +22,8 @@ namespace Fendemex.Tools.QuanoVan
                 var versionName = "FloriPlanVersion";
                 try
                 {
-                    // Set before opening so that, if the name does not resolve, the caller's error
-                    // text says which name was looked for.
+                    // Names the name looked for; replaced below by the underlying error when
+                    // opening or resolving fails.
                     info = String.Format("Name '{0}' nicht gefunden", versionName);
                     var names = new[] { versionName };
                     ew.Open(path);
@@ -34,11 +34,11 @@ namespace Fendemex.Tools.QuanoVan
                         return "2.5";
                     return "1.0";
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
                     // Any failure while opening or resolving is folded into "???" rather than
-                    // thrown, so the caller reports an unsupported version instead of the
-                    // underlying error.
+                    // thrown; the caller reports an unsupported version with the underlying error.
+                    info = ex.Message;
                     return "???";
                 }
             }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xunit;
@@ -61,6 +62,28 @@ namespace Fendemex.Tools.QuanoVan.Tests
                 Assert.Equal("2", de925[1]["E1/E2/E3"]);
                 Assert.Equal(new[] { "S-002", "DE10A", "202", "Feuerwehr", "Schulz", "LZ Nord" },
                     Cells(files["boss 935_1_Plan.xlsx"][0], PagerColumns));
+            }
+        }
+
+        public static IEnumerable<object[]> PlansEndingWithAProfile()
+        {
+            Func<string, string> plan1_0 = folder => Plans.Version1_0(folder, plan => plan.Sheet("Plan").Put("E29", "s", 2, "Nacht", "a").Put("P29", "x"));
+            yield return new object[] { plan1_0, "1.0", "boss 915_1_Plan.xlsx" };
+            Func<string, string> plan2_5 = folder => Plans.Version2_5(folder, plan => plan.Sheet("Plan").Put("E29", "s", 2, "Nacht", null, "BOSS 935", "a").Put("P29", "x"));
+            yield return new object[] { plan2_5, "2.5", "boss 935_1_Plan.xlsx" };
+        }
+
+        [Theory]
+        [MemberData(nameof(PlansEndingWithAProfile))]
+        public void ProfileInTheSheetsLastRowGetsItsRICs(Func<string, string> plan, string version, string file)
+        {
+            using (var folder = new TempFolder())
+            {
+                new Converter();
+                var rows = Conversion.Run(plan(folder.Path), "Plan", version)[file];
+
+                Assert.Equal(new[] { "1000", "A", "0", "1" }, Cells(rows[rows.Count - 2], "Bundle_3/ChannelPocsag_1/Address",
+                    "Bundle_3/ChannelPocsag_1/SubAddress", "Bundle_3/Profile_1", "Bundle_3/Profile_2"));
             }
         }
 

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Fendemex.Tools.QuanoVan.Excel;
 using Fendemex.Tools.QuanoVan.PagerObjects;
+using Fendemex.Tools.QuanoVan.Utils;
 using Xunit;
 
 namespace Fendemex.Tools.QuanoVan.Tests
@@ -118,7 +120,8 @@ namespace Fendemex.Tools.QuanoVan.Tests
                     Assert.Throws<Exception>(() => ParserFactory.GetParserFor("plan.csv", null, "2.9")).Message);
                 Assert.Equal("Unsupported .xlsx-Version: plan.xlsx",
                     Assert.Throws<Exception>(() => ParserFactory.GetParserFor("plan.xlsx", null, "3.0")).Message);
-                Assert.Equal("Unsupported .xlsx-Version: Name 'FloriPlanVersion' nicht gefunden",
+                var openError = Assert.ThrowsAny<Exception>(() => new ExcelWrapper().Open(unreadable)).Message;
+                Assert.Equal("Unsupported .xlsx-Version: " + openError,
                     Assert.Throws<Exception>(() => ParserFactory.GetParserFor(unreadable, null, null)).Message);
                 Assert.Equal("Für den Dateityp .csv konnte kein Generator ermittelt werden",
                     Assert.Throws<Exception>(() => GeneratorFactory.GetGeneratorFor("out.csv", null)).Message);
