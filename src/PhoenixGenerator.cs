@@ -592,10 +592,16 @@ namespace Fendemex.Tools.QuanoVan
         private void EmitSheet(string fileName, string[,] dataSheet)
         {
             var excel = new ExcelWrapper();
-            excel.Create();
-            excel.ValueArrayToSheet("Test", dataSheet);
-            excel.SaveAs(fileName);
-            excel.Dispose();
+            try
+            {
+                excel.Create();
+                excel.ValueArrayToSheet("Test", dataSheet);
+                excel.SaveAs(fileName);
+            }
+            finally
+            {
+                excel.Dispose();
+            }
         }
 
         /// <summary>

@@ -171,8 +171,9 @@ namespace Fendemex.Tools.QuanoVan
                     if (pstrs[i].Length < 21) pagerstarttextlenght++;
                 }
                 // When the total exceeds 64, one character at a time is removed from the end of
-                // each line longer than 10, cycling over the lines until the excess is gone.
-                // Example: four full lines count 84, so 20 characters are removed, five per line.
+                // each line longer than 10, cycling over the lines until the excess is gone. A line
+                // cut below 21 starts to count its extra character. Example: four full lines count
+                // 84, so 24 characters are removed, six per line.
                 if (pagerstarttextlenght > 64) {
                     OnLoggingMessage(string.Format("Achtung: Pager {0} (Zeile {1}). Gesamtzahl der StartText-Zeichern > {2} Z. Texte werden abgeschnitten!", pager.PagerId, pager.SheetRows[0], 64));
                         int rest = pagerstarttextlenght - 64;
@@ -182,6 +183,7 @@ namespace Fendemex.Tools.QuanoVan
                             for(int i = 0; i <= 3; i++) {
                                 if (rest > 0 ) {
                                     if (pstrs[i].Length > 10) {
+                                        if (pstrs[i].Length == 21) rest++;
                                         pstrs[i] = pstrs[i].Substring(0, pstrs[i].Length-1);
                                         rest--;
                                     }

@@ -205,8 +205,14 @@ namespace Fendemex.Tools.QuanoVan.Excel
                     range = sheet.UsedRange;
                 }
                 // A multi-cell range yields a 1-based object array, index 0 unused; a single used
-                // cell returns a scalar, and this cast then throws.
-                var values = (object[,]) range.get_Value(XlRangeValueDataType.xlRangeValueDefault);
+                // cell (or an empty sheet) returns its value alone, which is put in such an array.
+                var value = range.get_Value(XlRangeValueDataType.xlRangeValueDefault);
+                var values = value as object[,];
+                if (values == null)
+                {
+                    values = (object[,]) Array.CreateInstance(typeof(object), new[] { 1, 1 }, new[] { 1, 1 });
+                    values[1, 1] = value;
+                }
                 if (Marshal.IsComObject(range)) Marshal.FinalReleaseComObject(range);
                 range = null;
                 var valueY = values.GetUpperBound(0);
@@ -323,16 +329,24 @@ namespace Fendemex.Tools.QuanoVan.Excel
             {
                 try
                 {
-                    // Closes without saving, so unsaved changes are lost; SaveAs must come first.
-                    _workBook.Close(false, "", true);
-                    _document.Quit();
+                    try
+                    {
+                        // Closes without saving, so unsaved changes are lost; SaveAs must come
+                        // first. There is no workbook when Open failed.
+                        if (_workBook != null) _workBook.Close(false, "", true);
+                    }
+                    finally
+                    {
+                        // The application quits even when there is no workbook or closing it fails.
+                        if (_document != null) _document.Quit();
+                    }
 
                     // Releasing the workbook before the application lets the hidden process exit
                     // once no references remain.
-                    Marshal.FinalReleaseComObject(_workBook);
+                    if (_workBook != null && Marshal.IsComObject(_workBook)) Marshal.FinalReleaseComObject(_workBook);
                     _workBook = null;
 
-                    Marshal.FinalReleaseComObject(_document);
+                    if (_document != null && Marshal.IsComObject(_document)) Marshal.FinalReleaseComObject(_document);
                     _document = null;
 
                     // Forces collection so any runtime wrappers still holding the application are

@@ -27,6 +27,7 @@ namespace Fendemex.Tools.QuanoVan.Utils
             // A field is stored when its comma arrives; expectingNext tells whether a field is
             // still pending so the last one is added after the loop.
             bool expectingNext = true; // true at the beginning, so that we recognize an empty field at the beginning
+            bool quoted = false; // the pending field was enclosed by "", so it is kept as written
             // after the field enclosed by "" we don't expect any more, sofar contrary to design guide.. 
             while (i < n)
             {
@@ -39,6 +40,7 @@ namespace Fendemex.Tools.QuanoVan.Utils
                         break;
                     case '\"':
                         // chars enclosed by ""
+                        quoted = true;
                         i++;
                         int j = i;
                         while (i < n && inputStr[i] != '\"')
@@ -56,8 +58,9 @@ namespace Fendemex.Tools.QuanoVan.Utils
                     // adding an empty field.
                     case ',':
                         if (expectingNext) {
-                            results.Add (nextField.ToString().Trim());
+                            results.Add (quoted ? nextField.ToString() : nextField.ToString().Trim());
                             nextField.Clear();
+                            quoted = false;
                             expectingNext = false;
                         }
                         else {
@@ -82,18 +85,19 @@ namespace Fendemex.Tools.QuanoVan.Utils
             }
 
             if (expectingNext){
-                results.Add(nextField.ToString().Trim());
+                results.Add(quoted ? nextField.ToString() : nextField.ToString().Trim());
                 nextField.Clear();
             }
             return results.ToArray();
         }
 
         /// <summary>
-        /// Parses only the next line of the reader.
+        /// Parses only the next line of the reader; null at the end of the input.
         /// </summary>
         public static string[] Parse(TextReader input)
         {
-            return Parse(input.ReadLine());
+            string line = input.ReadLine();
+            return line == null ? null : Parse(line);
         }
     }
 }

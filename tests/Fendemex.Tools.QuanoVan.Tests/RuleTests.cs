@@ -55,6 +55,7 @@ namespace Fendemex.Tools.QuanoVan.Tests
                 uff.RICs[0].Frame = 5;
                 uff.RICs.RemoveAll(r => r.RICNr == "2000" && r.SubRICName == "D");
                 uff.Pagers[0].StartTexts.StartText1 = "Freiwillige Feuerwehr Musterstadt";
+                uff.Pagers[1].StartTexts.AllStartTexts = Enumerable.Repeat("Freiwillige Feuerwehr", 4).ToArray();
                 var log = new List<string>();
 
                 uff.Validate(log.Add);
@@ -64,6 +65,8 @@ namespace Fendemex.Tools.QuanoVan.Tests
                 Assert.Contains("Achtung: SubRIC 'D' für RIC 2000 nicht gefunden!", log);
                 Assert.Contains("Achtung: Pager 301 (Zeile 26), Starttext 1 zu lang (max. 21 Z.). Text wird abgeschnitten!", log);
                 Assert.Equal("Freiwillige Feuerwehr", uff.Pagers[0].StartTexts.StartText1);
+                // Four lines of 15 count 64 with their extra character each.
+                Assert.Equal(Enumerable.Repeat("Freiwillige Feu", 4), uff.Pagers[1].StartTexts.AllStartTexts);
             }
         }
 
@@ -106,6 +109,29 @@ namespace Fendemex.Tools.QuanoVan.Tests
                 Assert.Equal("1000", rows[0]["Bundle_1/ChannelPocsag_1/Address"]);
                 Assert.False(rows[0].ContainsKey("Bundle_1/Priority"));
             }
+        }
+
+        [Fact]
+        public void SheetWithOneOrNoUsedCellIsRead()
+        {
+            using (var folder = new TempFolder())
+            {
+                var path = new PlanWorkbook().Sheet("Leer").Sheet("Eins").Put("C5", "x").Save(Path.Combine(folder.Path, "Mappe.xlsx"));
+                using (var excel = new ExcelWrapper())
+                {
+                    excel.Open(path);
+
+                    Assert.Equal("x", excel.SheetToValueArray("Eins")[1, 1]);
+                    Assert.Equal("", excel.SheetToValueArray("Leer")[1, 1]);
+                }
+            }
+        }
+
+        [Fact]
+        public void CsvParserKeepsQuotedTextAsWrittenAndStopsAtTheEndOfInput()
+        {
+            Assert.Equal(new[] { " Feuerwehr ", "LZ Nord" }, CsvParser.Parse("\" Feuerwehr \",  LZ Nord "));
+            Assert.Null(CsvParser.Parse(new StringReader("")));
         }
 
         [Fact]
