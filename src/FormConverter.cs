@@ -65,6 +65,7 @@ namespace Fendemex.Tools.QuanoVan
 
             if (_openInputFile.ShowDialog() == DialogResult.OK)
             {
+                var excel = new ExcelWrapper();
                 try
                 {
                     _inputFileName = _openInputFile.FileName;
@@ -104,7 +105,6 @@ namespace Fendemex.Tools.QuanoVan
                     }
 
                     this.Text = string.Format("{0} <{1}>", _orgWindowText, Path.GetFileName(_inputFileName));
-                    var excel = new ExcelWrapper();
                     excel.Open(_inputFileName);
                     _txtOutputPrefix.Text = _converter.Settings.OutputPrefix;
                     _converter.Settings.RecentSearchDirectory = Path.GetDirectoryName(_openInputFile.FileName);
@@ -142,6 +142,7 @@ namespace Fendemex.Tools.QuanoVan
                 }
                 catch (System.Exception ex)
                 {
+                    excel.Dispose();
                     MessageBox.Show(
                         string.Format("Datei kann nicht gelesen werden.\n\r\n\r{0}", ex.Message),
                         "Dateifehler");
@@ -197,6 +198,11 @@ namespace Fendemex.Tools.QuanoVan
             _progressBarConversion.Value = 0;
             HandleProgressMessage(errorMessage);
             HandleLoggingMessage(errorMessage);
+            // The conversion ends here, so its log is closed; the next run writes its own log.
+            _loggingFile.Close();
+            _loggingFile = null;
+            _btnConvert.Enabled = true;
+            _btnOpenExcelFile.Enabled = true;
         }
 
         private void SaveConfigSettings()
@@ -216,9 +222,8 @@ namespace Fendemex.Tools.QuanoVan
         {
             List<string> pagerTypes = uff.Pagers.Select(pager => pager.Type.PublicType).Distinct().ToList();
 
-            // Max() throws on an empty sequence, so a sheet that parsed to zero pagers makes this
-            // method throw. The caller treats that as a failure to write the output.
-            var longestTextLength = pagerTypes.Select(pagerType => pagerType.Length).Max();
+            // A sheet that parsed to zero pagers has no types; its width starts at 0.
+            var longestTextLength = pagerTypes.Select(pagerType => pagerType.Length).DefaultIfEmpty().Max();
 
             // The column width is forced to an odd number so the 'x' marker at width/2 sits
             // exactly in the centre. For example, a longest type name of 4 characters gives width
@@ -341,6 +346,9 @@ namespace Fendemex.Tools.QuanoVan
         private void BtnConvertClick(object sender, EventArgs e)
         {
             IEnumerable<string> sheetNames;
+            // DoEvents lets clicks through during the run, so Convert and Open are off until it ends.
+            _btnConvert.Enabled = false;
+            _btnOpenExcelFile.Enabled = false;
 
             try
             {
@@ -377,13 +385,13 @@ namespace Fendemex.Tools.QuanoVan
             foreach (var sheetName in sheetNames)
             {
                 string[,] sheetContent;
+                var excel = new ExcelWrapper();
 
                 try
                 {
                     HandleProgressMessage(string.Format("Eingabedaten {0} öffnen ...", sheetName));
                     Log("Eingabedaten aus Sheet '{0}' verarbeiten...", sheetName);
 
-                    var excel = new ExcelWrapper();
                     excel.Open(_inputFileName);
 
                     OnProgressStep("Eingabedaten scannen ...");
@@ -396,6 +404,7 @@ namespace Fendemex.Tools.QuanoVan
                 }
                 catch (Exception ex)
                 {
+                    excel.Dispose();
                     HandleException("Excel Fehler", "Excel Daten können nicht gelesen werden:\n\r{0}", ex.Message);
                     return;
                 }
@@ -493,8 +502,8 @@ namespace Fendemex.Tools.QuanoVan
             _progressBarConversion.Value = 0;
             Cursor.Current = Cursors.Default;
 
-            // The log file is closed only on a full successful run. Early returns leave it open,
-            // and later messages keep appending to the same file.
+            // After a full successful run the log file is closed here; an early return closes it in
+            // HandleException.
             if (_loggingFile != null)
             {
                 _loggingFile.Close();
@@ -502,6 +511,8 @@ namespace Fendemex.Tools.QuanoVan
                 _btnLogFile.Enabled = true;
             }
             _btnOpenOutput.Enabled = true;
+            _btnConvert.Enabled = true;
+            _btnOpenExcelFile.Enabled = true;
         }
 
         private void ComboBoxExcelSheetsSelectedIndexChanged(object sender, EventArgs e)

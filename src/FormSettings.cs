@@ -24,7 +24,7 @@ namespace Fendemex.Tools.QuanoVan {
         ///
 
         public FormSettings(Settings settings) {
-            _originalSettings = this.Settings;
+            _originalSettings = settings;
             // Work on a copy so that edits in the grid do not touch the caller's object unless OK
             // is pressed.
             this.Settings = (Settings) settings.Clone();
@@ -55,8 +55,8 @@ namespace Fendemex.Tools.QuanoVan {
         private void BtnSettingsCancel_Click(object sender, EventArgs e)
         {
             Canceled = true;
-            // The edited copy is dropped, and Settings gets back whatever the constructor stored
-            // in _originalSettings.
+            // The edited copy is dropped, and Settings gets back the settings passed to the
+            // constructor.
             Settings = _originalSettings;
             Close();
         }
