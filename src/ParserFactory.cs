@@ -22,9 +22,6 @@ namespace Fendemex.Tools.QuanoVan
                 var versionName = "FloriPlanVersion";
                 try
                 {
-                    // Names the name looked for; replaced below by the underlying error when
-                    // opening or resolving fails.
-                    info = String.Format("Name '{0}' nicht gefunden", versionName);
                     var names = new[] { versionName };
                     ew.Open(path);
                     var resolvedNames = ew.ResolveNames(names);
