@@ -171,7 +171,7 @@ namespace Fendemex.Tools.QuanoVan
             _txtBoxResult.ScrollBars = System.Windows.Forms.ScrollBars.Both;
             _txtBoxResult.Size = new System.Drawing.Size(785, 386);
             _txtBoxResult.TabIndex = 6;
-            _txtBoxResult.TextChanged += _txtResult_TextChanged;
+            _txtBoxResult.TextChanged += TxtBoxResultTextChanged;
             // 
             // _lbCountPager
             // 
@@ -193,7 +193,7 @@ namespace Fendemex.Tools.QuanoVan
             _btnOpenOutput.TabIndex = 4;
             _btnOpenOutput.Text = "Ausgabeordner öffnen";
             _btnOpenOutput.UseVisualStyleBackColor = true;
-            _btnOpenOutput.Click += BtnOpenCsvClick;
+            _btnOpenOutput.Click += BtnOpenOutputClick;
             // 
             // _btnLogFile
             // 

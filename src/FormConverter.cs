@@ -85,12 +85,12 @@ namespace Fendemex.Tools.QuanoVan
 
                     string inputFile = _txtExcelInputFile.Text.Trim();
 
-                    Size proposedSize = TextRenderer.MeasureText(inputFile,
-                                                                    _txtExcelInputFile.Font,
-                                                                    new Size(_txtExcelInputFile.Width,
-                                                                                _txtExcelInputFile.Height),
-                                                                    TextFormatFlags.ModifyString |
-                                                                    TextFormatFlags.PathEllipsis);
+                    TextRenderer.MeasureText(inputFile,
+                                             _txtExcelInputFile.Font,
+                                             new Size(_txtExcelInputFile.Width,
+                                                      _txtExcelInputFile.Height),
+                                             TextFormatFlags.ModifyString |
+                                             TextFormatFlags.PathEllipsis);
 
                     _txtOutputPrefix.Enabled = true;
 
@@ -177,8 +177,8 @@ namespace Fendemex.Tools.QuanoVan
             //Used for writing stuff into the log file and the TextBox on the Main Window
             if (_loggingFile == null)
             {
-                string _logFileName = Path.ChangeExtension(_inputFileName, ".log");
-                _loggingFile = new StreamWriter(_logFileName, false, Encoding.GetEncoding(1252));
+                string logFileName = Path.ChangeExtension(_inputFileName, ".log");
+                _loggingFile = new StreamWriter(logFileName, false, Encoding.GetEncoding(1252));
             }
             _loggingFile.WriteLine(message);
             _txtBoxResult.AppendText(message);
@@ -418,7 +418,7 @@ namespace Fendemex.Tools.QuanoVan
                     // in the combo box. That text is editable, so any typed value is passed
                     // through as it is.
                     var parser = ParserFactory.GetParserFor(_inputFileName, sheetContent, cbParserVersion.Text);
-                    Log(string.Format(@"Parser: {0}", parser));
+                    Log("Parser: {0}", parser);
                     parser.SheetData = sheetContent;
                     parser.ProgressMessage += HandleProgressMessage;
                     parser.LoggingMessage += HandleLoggingMessage;
@@ -470,7 +470,7 @@ namespace Fendemex.Tools.QuanoVan
                     var outputFile = Path.Combine(_outputDir, sheetName) + ".xlsx";
                     Log("FloriPlan Daten in '{0}' speichern.", outputFile);
                     var gen = GeneratorFactory.GetGeneratorFor(outputFile, uff);
-                    Log(string.Format(@"Generator: {0}", gen));
+                    Log("Generator: {0}", gen);
 
                     gen.ProgressMessage += HandleProgressMessage;
                     gen.LoggingMessage += HandleLoggingMessage;
@@ -486,7 +486,7 @@ namespace Fendemex.Tools.QuanoVan
                     // logged successfully. If a later sheet fails, the total still includes the
                     // sheets finished before it.
                     _sumOfPagers += uff.Pagers.Count;
-                    _lbCountPager.Text = string.Format("Pager Anzahl gesamt: {0}", _sumOfPagers); ;
+                    _lbCountPager.Text = string.Format("Pager Anzahl gesamt: {0}", _sumOfPagers);
                 }
                 catch (Exception ex)
                 {
@@ -530,11 +530,11 @@ namespace Fendemex.Tools.QuanoVan
 
         private void BtnLogFileClick(object sender, EventArgs e)
         {
-            string _logFileName = Path.ChangeExtension(_inputFileName, ".log");
-            Process.Start("notepad.exe", _logFileName);
+            string logFileName = Path.ChangeExtension(_inputFileName, ".log");
+            Process.Start("notepad.exe", logFileName);
         }
 
-        private void BtnOpenCsvClick(object sender, EventArgs e)
+        private void BtnOpenOutputClick(object sender, EventArgs e)
         {
             // Quoted, so that a path with spaces or backslashes (output prefix ".\") reaches the
             // program as one argument.
@@ -574,7 +574,7 @@ namespace Fendemex.Tools.QuanoVan
             Close();
         }
 
-        private void _txtResult_TextChanged(object sender, EventArgs e)
+        private void TxtBoxResultTextChanged(object sender, EventArgs e)
         {
             TextBox tb = sender as TextBox;
             // Moving the caret to the end and scrolling to it keeps the newest log line visible as
@@ -585,14 +585,14 @@ namespace Fendemex.Tools.QuanoVan
 
         private void BtnEinstellungen_Click(object sender, EventArgs e)
         {
-            var dialogResult = new FormSettings(_converter.Settings);
-            dialogResult.StartPosition = FormStartPosition.CenterParent;
-            DialogResult result= dialogResult.ShowDialog();
+            var formSettings = new FormSettings(_converter.Settings);
+            formSettings.StartPosition = FormStartPosition.CenterParent;
+            DialogResult result= formSettings.ShowDialog();
             if (result == DialogResult.OK)
             {
                 // The settings object is replaced only when the dialog returns OK. A cancelled
                 // dialog leaves the current settings untouched.
-                _converter.Settings = dialogResult.Settings;
+                _converter.Settings = formSettings.Settings;
             }
         }
     }
