@@ -49,7 +49,7 @@ namespace Fendemex.Tools.QuanoVan
         {
             string extension = Path.GetExtension(path);
 
-            string excelExtension;
+            string versionInfo;
             switch (extension)
             {
                 case ".xls":
@@ -57,8 +57,8 @@ namespace Fendemex.Tools.QuanoVan
                     {
                         // Starts as the path so the final message shows at least the file if
                         // detection leaves it untouched.
-                        excelExtension = path;
-                        switch (DetectExcelSheetVersion(path, sheetData, hint, ref excelExtension))
+                        versionInfo = path;
+                        switch (DetectExcelSheetVersion(path, sheetData, hint, ref versionInfo))
                         {
                             case "1.0":
                                 return new FloriParser_v1_0();
@@ -79,7 +79,7 @@ namespace Fendemex.Tools.QuanoVan
                     throw new Exception(string.Format("Für den Dateityp {0} konnte kein Parser ermittelt werden", extension));
             }
 
-            throw new Exception(string.Format("Unsupported .xlsx-Version: {0}",excelExtension));
+            throw new Exception(string.Format("Unsupported .xlsx-Version: {0}",versionInfo));
         }
     }
 }

@@ -14,11 +14,11 @@ namespace Fendemex.Tools.QuanoVan.Excel
     /// </summary>
     public class ExcelWrapper : IDisposable
     {
-        private _Application _document;
+        private _Application _application;
         private Workbook _workBook;
 
         /// <summary>
-        /// Open a existing yexcel file read only
+        /// Open an existing excel file read only
         /// </summary>
         /// <param name="fileName">the name of the file to open</param>
         public void Open(string fileName)
@@ -27,10 +27,10 @@ namespace Fendemex.Tools.QuanoVan.Excel
             {
                 // Alerts and screen updates are off so the hidden instance never waits on a dialog
                 // nobody can see.
-                _document = new _Application {Visible = false, DisplayAlerts = false, ScreenUpdating = false};
+                _application = new _Application {Visible = false, DisplayAlerts = false, ScreenUpdating = false};
                 // The third argument opens the file read only; the skipped second argument keeps
                 // its default.
-                _workBook = _document.Workbooks.Open(fileName, Type.Missing, true);
+                _workBook = _application.Workbooks.Open(fileName, Type.Missing, true);
             }
             catch (Exception ex)
             {
@@ -46,10 +46,10 @@ namespace Fendemex.Tools.QuanoVan.Excel
         {
             try
             {
-                _document = new _Application {Visible = false, DisplayAlerts = false, ScreenUpdating = false};
+                _application = new _Application {Visible = false, DisplayAlerts = false, ScreenUpdating = false};
                 // The worksheet template creates a workbook with a single worksheet, so sheet 1
                 // exists for ValueArrayToSheet.
-                _workBook = _document.Workbooks.Add(XlWBATemplate.xlWBATWorksheet);
+                _workBook = _application.Workbooks.Add(XlWBATemplate.xlWBATWorksheet);
             }
             catch (Exception ex)
             {
@@ -112,28 +112,28 @@ namespace Fendemex.Tools.QuanoVan.Excel
             // An unknown sheet name throws here, outside the try, so the caller sees that error.
             var sheet = (Worksheet) _workBook.Sheets[sheetName];
             Range range = null;
-            resolvedName rslt;
-            rslt.name = null;
-            rslt.posStr = null;
-            rslt.pos = null;
+            resolvedName result;
+            result.name = null;
+            result.posStr = null;
+            result.pos = null;
             // A name that does not resolve on this sheet is not an error: the result keeps a null
             // pos and posStr.
             try
             {
                 range = sheet.Range[name];
-                rslt.pos = new ExcelPosition(range.Column, range.Row);
+                result.pos = new ExcelPosition(range.Column, range.Row);
                 // Builds the cell address, so column 3 and row 7 give the column letters followed
                 // by 7.
-                rslt.posStr = ExcelPosition.GetExcelColumnName(range.Column) + range.Row;
+                result.posStr = ExcelPosition.GetExcelColumnName(range.Column) + range.Row;
             }
             catch (Exception)
             {
-                rslt.name = null;
+                result.name = null;
             }
             // Only the resolved range is released; the worksheet reference is left to the garbage
             // collector. Only COM objects can be released; the Excel stand-in's ranges are not.
             if (range != null && Marshal.IsComObject(range)) Marshal.FinalReleaseComObject(range);
-            return rslt;
+            return result;
         }
 
         public Dictionary<string, resolvedName> ResolveNames(string sheetName, string[] names)
@@ -338,7 +338,7 @@ namespace Fendemex.Tools.QuanoVan.Excel
                     finally
                     {
                         // The application quits even when there is no workbook or closing it fails.
-                        if (_document != null) _document.Quit();
+                        if (_application != null) _application.Quit();
                     }
 
                     // Releasing the workbook before the application lets the hidden process exit
@@ -346,8 +346,8 @@ namespace Fendemex.Tools.QuanoVan.Excel
                     if (_workBook != null && Marshal.IsComObject(_workBook)) Marshal.FinalReleaseComObject(_workBook);
                     _workBook = null;
 
-                    if (_document != null && Marshal.IsComObject(_document)) Marshal.FinalReleaseComObject(_document);
-                    _document = null;
+                    if (_application != null && Marshal.IsComObject(_application)) Marshal.FinalReleaseComObject(_application);
+                    _application = null;
 
                     // Forces collection so any runtime wrappers still holding the application are
                     // released.
