@@ -51,8 +51,8 @@ namespace Fendemex.Tools.QuanoVan
                 // Assumes AllStartTexts holds at least four entries; the shared StartTexts object
                 // is only read here, never changed.
                 for (int i = 0; i <= 3; i++) {
-                    string StartText = this.StartTexts.AllStartTexts[i];
-                    MatchCollection matches = replaceRegex.Matches(StartText);
+                    string startText = this.StartTexts.AllStartTexts[i];
+                    MatchCollection matches = replaceRegex.Matches(startText);
                     if (matches.Count > 0) {
                         foreach (Match match in matches) {
                             string columnName = match.Groups[1].Value;
@@ -64,12 +64,12 @@ namespace Fendemex.Tools.QuanoVan
                             // unchanged, percent signs included.
                             if (columnOffset >= 0) {
                                 int sheetColumn = this.ColumnNamesBase + columnOffset;
-                                StartText = StartText.Replace("%" + columnName + "%", this.SheetData[sheetRow, sheetColumn]);
+                                startText = startText.Replace("%" + columnName + "%", this.SheetData[sheetRow, sheetColumn]);
                                 
                             }
                         }
                     }
-                    pagerStartTexts.AllStartTexts[i] = StartText;
+                    pagerStartTexts.AllStartTexts[i] = startText;
                 }
                 pager.StartTexts = pagerStartTexts;
             }
@@ -89,7 +89,7 @@ namespace Fendemex.Tools.QuanoVan
             }
            
             HashSet<string> ricNrSet = new HashSet<string>();
-            Boolean[] frameUsed = new Boolean[8];
+            Boolean[] frameUsed = new Boolean[RIC.RicNumberOfFrames];
             foreach (RIC ric in this.RICs) {
                 // A call address is the number joined with the sub address name, so "123A" and
                 // "123B" are distinct while a repeated "123A" is a conflict.
@@ -97,8 +97,8 @@ namespace Fendemex.Tools.QuanoVan
                 if (ricNrSet.Contains(ricAddrStr)) {
                     // Logs every column holding the duplicate before throwing, so all places can
                     // be fixed at once.
-                    foreach (RIC dupricric in RICs.Where(r => r.RICNr + r.SubRICName == ricAddrStr)) {
-                        OnLoggingMessage(string.Format("Fehler: Konflikt '{0}' Spalte {1} ({2}) ", ricAddrStr, dupricric.SheetColumn, ExcelPosition.GetExcelColumnName(dupricric.SheetColumn)));
+                    foreach (RIC duplicateRic in RICs.Where(r => r.RICNr + r.SubRICName == ricAddrStr)) {
+                        OnLoggingMessage(string.Format("Fehler: Konflikt '{0}' Spalte {1} ({2}) ", ricAddrStr, duplicateRic.SheetColumn, ExcelPosition.GetExcelColumnName(duplicateRic.SheetColumn)));
                     }
                     throw new Exception(string.Format("Fehler: RIC {0} mehrfach vorhanden!", ricAddrStr));
                 }
@@ -108,15 +108,15 @@ namespace Fendemex.Tools.QuanoVan
                 // The number is parsed as a 32-bit value; text that is not a whole number throws a
                 // format error here rather than a plan message.
                 Int64 ricL = Int32.Parse(ric.RICNr);
-                if (ricL < 0) {
+                if (ricL < RIC.RicAddressMin) {
                     throw new Exception(String.Format("Fehler: RIC {0} Adresse kleiner als erlaubt!", ric.RICNr));
                 }
                 // Allowed range is 0 to 2097151, the largest value that fits in 21 bits.
-                if (ricL > 2097151) {
+                if (ricL > RIC.RicAddressMax) {
                     throw new Exception(String.Format("Fehler: RIC {0} Adresse größer als erlaubt!", ric.RICNr));
                 }
                 // The expected frame is the address modulo 8. Example: 1234 % 8 = 2.
-                int frame = (int)(ricL % 8);
+                int frame = (int)(ricL % RIC.RicNumberOfFrames);
                 if (!DontValidateFrames) {
                     if (ric.Frame != frame) {
                         OnLoggingMessage(string.Format("Achtung: RIC {0}: Frame {1} statt {2}", ricAddrStr, ric.Frame, frame));
@@ -129,7 +129,7 @@ namespace Fendemex.Tools.QuanoVan
 
 
             }
-            for (int i = 0; i < 8; i++) {
+            for (int i = 0; i < RIC.RicNumberOfFrames; i++) {
                 if (!frameUsed[i]) {
                     OnLoggingMessage(string.Format("Info: Frame {0} nicht genutzt.", i));
                 }
@@ -159,7 +159,7 @@ namespace Fendemex.Tools.QuanoVan
                 // pstrs is the pager's own array, so truncating its entries changes the pager's
                 // start texts in place.
                 string[] pstrs = pager.StartTexts.AllStartTexts;
-                int pagerstarttextlenght = 0;
+                int pagerStartTextLength = 0;
                 // Each line may hold at most 21 characters. A line shorter than 21 counts one
                 // extra character, so four lines of 10 count 44.
                 for (int i = 0; i < pstrs.Length; i++) {
@@ -167,16 +167,16 @@ namespace Fendemex.Tools.QuanoVan
                         OnLoggingMessage(string.Format("Achtung: Pager {0} (Zeile {1}), Starttext {2} zu lang (max. {3} Z.). Text wird abgeschnitten!", pager.PagerId, pager.SheetRows[0], i + 1, 21));
                         pstrs[i] = pstrs[i].Substring(0, 21);
                     }
-                    pagerstarttextlenght += pstrs[i].Length;
-                    if (pstrs[i].Length < 21) pagerstarttextlenght++;
+                    pagerStartTextLength += pstrs[i].Length;
+                    if (pstrs[i].Length < 21) pagerStartTextLength++;
                 }
                 // When the total exceeds 64, one character at a time is removed from the end of
                 // each line longer than 10, cycling over the lines until the excess is gone. A line
                 // cut below 21 starts to count its extra character. Example: four full lines count
                 // 84, so 24 characters are removed, six per line.
-                if (pagerstarttextlenght > 64) {
+                if (pagerStartTextLength > 64) {
                     OnLoggingMessage(string.Format("Achtung: Pager {0} (Zeile {1}). Gesamtzahl der StartText-Zeichern > {2} Z. Texte werden abgeschnitten!", pager.PagerId, pager.SheetRows[0], 64));
-                        int rest = pagerstarttextlenght - 64;
+                        int rest = pagerStartTextLength - 64;
                         // Loops forever if every line is already 10 characters or shorter while
                         // rest is still above zero.
                         while (rest > 0) {
