@@ -194,9 +194,8 @@ namespace Fendemex.Tools.QuanoVan
             for (int col = listColumn; col <= _sheetData.GetUpperBound(1); col++)
             {
                 string fixT = GetTextForPos(listRow, col, false);
-                bool replaced = false;
                 if (GetFixtextIndex(fixT) < 0)
-                    _uff.FixTexts.Add(new FixText(fixT, replaced));
+                    _uff.FixTexts.Add(new FixText(fixT, false));
             }
         }
 

@@ -228,15 +228,15 @@ namespace Fendemex.Tools.QuanoVan
             // Slot 0 is a placeholder so list positions match the one-based fixtext numbers used
             // on the sheet; RIC indexes below 1 are rejected, so it is never selected.
             result.Add(new FixText("PROGRAM ERROR: INDEX 0 MUST NOT BE USED", true));
-            int r = 2;
+            int r = FixText.FirstRow;
 			// Reads a fixed window of 9999 data rows starting at row 2; the list ends at the first
 			// empty text cell or after the last used row.
-			int rMax = r + 9999 - 1;
-			string[,] ary = excel.SheetToValueArray(1, rMax, 4, false, 1, 1);
-			while (r <= ary.GetUpperBound(0) && !String.IsNullOrEmpty(ary[r, 3]))
+			int rMax = r + FixText.FixtextCount - 1;
+			string[,] ary = excel.SheetToValueArray(FixText.FixtextSheetNumber, rMax, FixText.LastColumn, false, 1, 1);
+			while (r <= ary.GetUpperBound(0) && !String.IsNullOrEmpty(ary[r, FixText.FixtextColumn]))
 			{
-				string fixText = FixFixText(ary[r, 3]);
-				string lineFeed = ary[r, 4].Trim();
+				string fixText = FixFixText(ary[r, FixText.FixtextColumn]);
+				string lineFeed = ary[r, FixText.LineFeedColumn].Trim();
 				bool lf;
 				if (lineFeed == "0")
 				{

@@ -270,8 +270,8 @@ namespace Fendemex.Tools.QuanoVan
         /// <param name="excel"></param>
         private void ParseFixTextList(ExcelWrapper excel)
         {
-            int first = 2;
-            int last = first + 9999 - 1;
+            int first = FixText.FirstRow;
+            int last = first + FixText.FixtextCount - 1;
 
             // Spaltenheader: "Text (Nr. Inhalt, Typ, file, row, col)", "LineFeed?"
 
@@ -281,13 +281,13 @@ namespace Fendemex.Tools.QuanoVan
 
             // The rows are read in one bulk call directly from the file rather than from
             // SheetData; the list ends at the first row with an empty text cell or after the last row.
-            string[,] fixTextListValues = excel.SheetToValueArray(1, last, 4, false, 1, 1);
+            string[,] fixTextListValues = excel.SheetToValueArray(FixText.FixtextSheetNumber, last, FixText.LastColumn, false, 1, 1);
             int row = first;
-            while (row <= fixTextListValues.GetUpperBound(0) && !String.IsNullOrEmpty(fixTextListValues[row, 3]))
+            while (row <= fixTextListValues.GetUpperBound(0) && !String.IsNullOrEmpty(fixTextListValues[row, FixText.FixtextColumn]))
             {
-                string fixText = FixFixText(fixTextListValues[row, 3]);
+                string fixText = FixFixText(fixTextListValues[row, FixText.FixtextColumn]);
 
-                string lineFeed = fixTextListValues[row, 4].Trim();
+                string lineFeed = fixTextListValues[row, FixText.LineFeedColumn].Trim();
                 bool addLF;
                 // Only exactly "0" or "1" is accepted; an empty cell also throws.
                 if (lineFeed == "0")

@@ -250,8 +250,7 @@ namespace Fendemex.Tools.QuanoVan
                 // Without it on both sides, "Brand" and "Brand " would not match and the index
                 // lookup would throw.
                 if (!txt.EndsWith(" ")) { txt += " "; }
-                bool enhanced = false;
-                fixtextList.Add(new FixText(txt, enhanced));
+                fixtextList.Add(new FixText(txt, false));
             }
             OnLoggingMessage(String.Format("{0} Fixtexte gefunden.", fixtextList.Count - 1));
             _uff.FixTexts = fixtextList;
