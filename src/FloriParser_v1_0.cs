@@ -218,11 +218,11 @@ namespace Fendemex.Tools.QuanoVan
         private void ParseMelderCount()
         {
             var resolvedName = _resolvedNames[nmMelderCount];
-            string stream = GetTextForPos(resolvedName.pos.Row, resolvedName.pos.Column);
+            string melderCount = GetTextForPos(resolvedName.pos.Row, resolvedName.pos.Column);
 
             // An empty count is only logged; a non-empty value that is not an integer stops the
             // parse.
-            if (string.IsNullOrEmpty(stream))
+            if (string.IsNullOrEmpty(melderCount))
             {
                 // The PagerCount value is missing - to avoid "divide by zero" errors
                 // a value of 0 is assumed.
@@ -232,9 +232,9 @@ namespace Fendemex.Tools.QuanoVan
             else
             {
                 int count = 0;
-                if (!int.TryParse(stream, out count))
+                if (!int.TryParse(melderCount, out count))
                 {
-                    throw new Exception(string.Format("Fehler: Unzulässiger Wert ('{0}') für Anzahl der Melder", stream));
+                    throw new Exception(string.Format("Fehler: Unzulässiger Wert ('{0}') für Anzahl der Melder", melderCount));
                 }
                 _uff.PagerCount = count;
             }
@@ -722,7 +722,7 @@ namespace Fendemex.Tools.QuanoVan
                 throw new Exception("Kann die Position der Liste der Pager nicht finden!");
 
             // Not a copy, unlike in ParseRICs; this position object must not be changed here.
-            ExcelPosition cpyPos = _resolvedNames[nmFirstPagerPos].pos;
+            ExcelPosition firstPagerPos = _resolvedNames[nmFirstPagerPos].pos;
 			ExcelPosition profilePos = _resolvedNames[nmProfileListPos].pos;
 			ExcelPosition proftypPos = _resolvedNames[nmProfileTypePos].pos;
 			ExcelPosition ricFirstPos = _resolvedNames[nmFirstRICPos].pos;
@@ -730,8 +730,8 @@ namespace Fendemex.Tools.QuanoVan
             int columnEnd = ricFirstPos.Column;
 
             // Detect Row and column names
-            int namesRow = cpyPos.Row - 1;
-            int namesCol = cpyPos.Column;
+            int namesRow = firstPagerPos.Row - 1;
+            int namesCol = firstPagerPos.Column;
             _uff.ColumnNames = new List<string>();
             _uff.ColumnNamesBase = namesCol;
             
@@ -744,8 +744,8 @@ namespace Fendemex.Tools.QuanoVan
 
             _uff.Pagers = new List<Pager>();
 
-            int pgRow = cpyPos.Row;
-            int pgColumn = cpyPos.Column;
+            int pgRow = firstPagerPos.Row;
+            int pgColumn = firstPagerPos.Column;
             int maxRow = _sheetData.GetUpperBound(0);
 
             // pgRow is advanced only by ParseProfiles, which always moves it at least one row, so

@@ -482,13 +482,13 @@ namespace Fendemex.Tools.QuanoVan
 
 		private void SkipSeparatorColumn(ExcelPosition ricPos)
 		{
-			string nextColumn = String.Empty;
+			string columnText = String.Empty;
 			for ( int r = 1; r <= ricPos.Row; r++)
 			{
-				nextColumn += GetTextForPos(new ExcelPosition(ricPos.Column, r));
+				columnText += GetTextForPos(new ExcelPosition(ricPos.Column, r));
 			}
 
-			if (String.IsNullOrEmpty(nextColumn))
+			if (String.IsNullOrEmpty(columnText))
 			{
 				ricPos.Column += 1;
 			}
@@ -775,16 +775,16 @@ namespace Fendemex.Tools.QuanoVan
 
 
             // single rics
-            string dras = GetTextForPos(pRow, _resolvedNames[nmEinzelRICPos].pos.Column);
-            int sr;
+            string singleRIC = GetTextForPos(pRow, _resolvedNames[nmEinzelRICPos].pos.Column);
+            int singleRICIndex;
             // A profile gets single RICs only when this cell holds a number and some template is
             // marked on the profile's row. The raw cell text, not the parsed number, is what gets
             // passed on.
-            if (dras != String.Empty)
+            if (singleRIC != String.Empty)
             {
-                if (!int.TryParse(dras, out sr))
+                if (!int.TryParse(singleRIC, out singleRICIndex))
                 {
-                    throw new Exception(String.Format("Pager '{0}' ({2},{3}): Einzel-RIC kann nicht geparsed werden: '{1}'", pager.PagerId, dras, pRow, pColumn));
+                    throw new Exception(String.Format("Pager '{0}' ({2},{3}): Einzel-RIC kann nicht geparsed werden: '{1}'", pager.PagerId, singleRIC, pRow, pColumn));
                 }
 
                 List<RIC> einzelRics = _uff.SingleRICTemplate.Where(ric => ric.Selections.Contains(result.SheetRow)).ToList();
@@ -794,7 +794,7 @@ namespace Fendemex.Tools.QuanoVan
                     result.SingleRICs = new List<RIC>();
                     foreach (RIC eRic in einzelRics)
                     {
-                        result.SingleRICs.Add(_singleRICHandler.GetRICFor(eRic, dras, ""));
+                        result.SingleRICs.Add(_singleRICHandler.GetRICFor(eRic, singleRIC, ""));
                     }
                 }
             }

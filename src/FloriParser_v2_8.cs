@@ -230,9 +230,9 @@ namespace Fendemex.Tools.QuanoVan
             _settings = new Settings();
             _settings.SetDefaults();
 
-            string matchedVersionString;
+            string parserName;
             List<DataPosition> dataPositions;
-            VersionDescription.Match("2.8", _settings.VersionDescriptions, out matchedVersionString, out dataPositions);
+            VersionDescription.Match("2.8", _settings.VersionDescriptions, out parserName, out dataPositions);
             _resolvedNames = new Dictionary<string, ExcelWrapper.resolvedName>();
             foreach (DataPosition dp in dataPositions)
             {
@@ -547,18 +547,18 @@ namespace Fendemex.Tools.QuanoVan
         {
             RIC ret = new RIC();
 
-            ExcelPosition ric = new ExcelPosition(ricPos);
+            ExcelPosition typePos = new ExcelPosition(ricPos);
 
             // Check SubRIC-Name (A, B, C, D)
-            ret.SubRICName = GetTextForPos(ric.Row + OffsetRicPos_SubRICName, ric.Column);
+            ret.SubRICName = GetTextForPos(typePos.Row + OffsetRicPos_SubRICName, typePos.Column);
             // A mismatch means the four-column block is shifted, so the whole layout would be read
             // wrongly.
             if (ret.SubRICName != subRICName)
                 throw new Exception(string.Format("Fehler in Formatierung. RIC {0} Subaddresse (A,B,C,D) nicht gefunden!", ricNr));
 
-            ret.SheetColumn = ric.Column;
+            ret.SheetColumn = typePos.Column;
 
-            string strRicType = GetTextForPos(ric.Row, ric.Column);
+            string strRicType = GetTextForPos(typePos.Row, typePos.Column);
             try
             {
                 ret.Type = RIC.PublicTypeToRicType(strRicType);
@@ -572,7 +572,7 @@ namespace Fendemex.Tools.QuanoVan
             ret.Frame = frame;
 
             // LG-Mask
-            ret.LGAlarm = GetTextForPos(ric.Row + OffsetRicPos_LGAlarm, ric.Column);
+            ret.LGAlarm = GetTextForPos(typePos.Row + OffsetRicPos_LGAlarm, typePos.Column);
             try
             {
                 RIC.LGAlarmForString(ret.LGAlarm);
@@ -583,23 +583,23 @@ namespace Fendemex.Tools.QuanoVan
             }
 
             int melOut;
-            if (!int.TryParse(GetTextForPos(ric.Row + OffsetRicPos_Melody, ric.Column), out melOut))
+            if (!int.TryParse(GetTextForPos(typePos.Row + OffsetRicPos_Melody, typePos.Column), out melOut))
                 throw new Exception(string.Format("Kann Signalton für RIC {0} nicht parsen!", ricNr));
 
             ret.Melody = melOut;
 
-            string priority = GetTextForPos(ric.Row + OffsetRicPos_Priority, ric.Column).ToLower();
+            string priority = GetTextForPos(typePos.Row + OffsetRicPos_Priority, typePos.Column).ToLower();
             // Priority is on for "x" or "1"; every other value, including empty, means off.
             ret.Priority = (priority == "x" || priority == "1");
 
             int folder;
-            if (!int.TryParse(GetTextForPos(ric.Row + OffsetRicPos_Folder, ric.Column), out folder))
+            if (!int.TryParse(GetTextForPos(typePos.Row + OffsetRicPos_Folder, typePos.Column), out folder))
                 throw new Exception(string.Format("RIC {0}: Kann Ordner nicht parsen!", ricNr + subRICName));
 
             ret.Folder = folder;
 
             // Melderrückkanal
-            string backChannel = GetTextForPos(ric.Row + OffsetRicPos_BackChannel, ric.Column).ToLower();
+            string backChannel = GetTextForPos(typePos.Row + OffsetRicPos_BackChannel, typePos.Column).ToLower();
             if (!string.IsNullOrEmpty(backChannel))
             {
                 if (backChannel != "x")
@@ -609,19 +609,19 @@ namespace Fendemex.Tools.QuanoVan
             }
 
             // Rückkanal
-            string strbc = GetTextForPos(ric.Row + OffsetRicPos_BackChannelNumber, ric.Column);
-            if (!string.IsNullOrEmpty(strbc))
+            string backChannelNo = GetTextForPos(typePos.Row + OffsetRicPos_BackChannelNumber, typePos.Column);
+            if (!string.IsNullOrEmpty(backChannelNo))
             {
                 int bcNr;
                 // The back channel number is optional; when given it must be an integer 1 to 8.
-                if (!int.TryParse(strbc, out bcNr) || bcNr < 1 || bcNr > 8)
+                if (!int.TryParse(backChannelNo, out bcNr) || bcNr < 1 || bcNr > 8)
                     throw new Exception(string.Format("RIC {0}: Der Wert für MR1-8 muss im Bereich 1..8 liegen", ricNr + subRICName));
                 else
                     ret.BackChannelNumber = bcNr;
             }
 
             // Fixtext
-            string fixtext = GetTextForPos(ric.Row + OffsetRicPos_Fixtext, ric.Column);
+            string fixtext = GetTextForPos(typePos.Row + OffsetRicPos_Fixtext, typePos.Column);
             // The fixtext cell starts with its index, e.g. "12 Brand" gives index 12; a cell
             // without leading digits is rejected.
             int firstNonDigit = 0;
@@ -640,17 +640,17 @@ namespace Fendemex.Tools.QuanoVan
                 throw new Exception(string.Format("RIC {0}: Kann Index für Fixtext nicht ermitteln!", ricNr + subRICName));
 
             // RIC Name
-            ret.Name = GetTextForPos(ric.Row + OffsetRicPos_RICName, ric.Column);
+            ret.Name = GetTextForPos(typePos.Row + OffsetRicPos_RICName, typePos.Column);
 
             // Melderzuordnung
             ret.Selections = new List<int>();
-            int currentRow = ric.Row + OffsetRicPos_Selections;
+            int currentRow = typePos.Row + OffsetRicPos_Selections;
             int lastRow = _sheetData.GetUpperBound(0);
             // Scans every row below the selection start down to the last sheet row; the row
             // numbers stored here are later matched against profile SheetRow values.
             while (currentRow <= lastRow)
             {
-                if (GetTextForPos(currentRow, ric.Column).ToLower() == "x")
+                if (GetTextForPos(currentRow, typePos.Column).ToLower() == "x")
                     ret.Selections.Add(currentRow);
                     
                 ++currentRow;
@@ -675,18 +675,18 @@ namespace Fendemex.Tools.QuanoVan
             _uff.RICs = new List<RIC>();
             _uff.SingleRICTemplate = new List<RIC>();
 
-            ExcelPosition firstRICPos = new ExcelPosition(_resolvedNames[nmFirstRICPos].pos);
+            ExcelPosition ricPos = new ExcelPosition(_resolvedNames[nmFirstRICPos].pos);
 
             // Walks the RIC header row in blocks of four columns, one per sub address A-D, until
             // past the last sheet column; empty blocks are skipped.
             while (true)
             {
-                string ricName = GetTextForPos(firstRICPos);
+                string ricNr = GetTextForPos(ricPos);
 
                 // A block named "einzelric" goes to the template list and gets no frame, so its
                 // frame stays -1.
-                bool isSingleRIC = (ricName.ToLower() == "einzelric");
-                if (!string.IsNullOrEmpty(ricName))
+                bool isSingleRIC = (ricNr.ToLower() == "einzelric");
+                if (!string.IsNullOrEmpty(ricNr))
                 {
                     // Read frame from above RIC-Nr-Indicator
                     int frame = -1;
@@ -694,14 +694,14 @@ namespace Fendemex.Tools.QuanoVan
                     {
                         // The frame number sits one row above the RIC number; a bad value only
                         // logs a warning and leaves frame at -1.
-                        if (!int.TryParse(GetTextForPos(firstRICPos.Row - 1, firstRICPos.Column), out frame))
+                        if (!int.TryParse(GetTextForPos(ricPos.Row - 1, ricPos.Column), out frame))
                         {
                             frame = -1;
-                            OnLoggingMessage(string.Format("Achtung: Kann Frame-Nr. von RIC {0} nicht parsen!", ricName));
+                            OnLoggingMessage(string.Format("Achtung: Kann Frame-Nr. von RIC {0} nicht parsen!", ricNr));
                         }
                     }
 
-                    ExcelPosition subRICPos = new ExcelPosition(firstRICPos);
+                    ExcelPosition subRICPos = new ExcelPosition(ricPos);
                     // Sub-RIC offsets are measured from two rows above the RIC number, the row
                     // holding the RIC type.
                     subRICPos.Row -= 2;
@@ -710,7 +710,7 @@ namespace Fendemex.Tools.QuanoVan
                     
                     for ( int i = 0; i < subRICName.Length; ++i )
                     {
-                        RIC ric = ParseSubRIC(subRICPos, subRICName[i], ricName, frame);
+                        RIC ric = ParseSubRIC(subRICPos, subRICName[i], ricNr, frame);
                         if ( ric != null )
                         {
                             if (!isSingleRIC)
@@ -722,9 +722,9 @@ namespace Fendemex.Tools.QuanoVan
                     }
                 }
 
-                firstRICPos.Column += 4;
+                ricPos.Column += 4;
 
-                if (firstRICPos.Column > SheetData.GetUpperBound(1))
+                if (ricPos.Column > SheetData.GetUpperBound(1))
                     break;
             }
 
@@ -837,12 +837,12 @@ namespace Fendemex.Tools.QuanoVan
 
             // A number in the single-RIC column turns every single-RIC template selected for this
             // row into a concrete RIC through _singleRICHandler.
-            string singleFrameRIC = GetTextForPos(pRow, _resolvedNames[nmEinzelRICPos].pos.Column);
-            if (singleFrameRIC != string.Empty)
+            string singleRIC = GetTextForPos(pRow, _resolvedNames[nmEinzelRICPos].pos.Column);
+            if (singleRIC != string.Empty)
             {
                 int singleRICNr;
-                if (!int.TryParse(singleFrameRIC, out singleRICNr))
-                    throw new Exception(string.Format("Pager '{0}' ({2},{3}): Einzel-RIC kann nicht geparsed werden: '{1}'", pager.PagerId, singleFrameRIC, pRow, pColumn));
+                if (!int.TryParse(singleRIC, out singleRICNr))
+                    throw new Exception(string.Format("Pager '{0}' ({2},{3}): Einzel-RIC kann nicht geparsed werden: '{1}'", pager.PagerId, singleRIC, pRow, pColumn));
 
                 var templateRICs = _uff.SingleRICTemplate.Where(ric => ric.Selections.Contains(result.SheetRow)).ToList();
 
@@ -851,7 +851,7 @@ namespace Fendemex.Tools.QuanoVan
                     result.SingleRICs = new List<RIC>();
                     foreach (RIC template in templateRICs)
                     {
-                        result.SingleRICs.Add(_singleRICHandler.GetRICFor(template, singleFrameRIC, ""));
+                        result.SingleRICs.Add(_singleRICHandler.GetRICFor(template, singleRIC, ""));
                     }
                 }
             }
@@ -942,7 +942,7 @@ namespace Fendemex.Tools.QuanoVan
             int lastRow = _sheetData.GetUpperBound(0);
 
             bool parsingFirst = true;
-            bool ignoreDuplicatePagerId = false;
+            bool withPagerIds = false;
             // Each loop pass consumes one pager block: ParseProfiles advances pgRow past all
             // profile rows of that pager, so pgRow is not incremented here.
             while (pgRow <= lastRow)
@@ -956,12 +956,12 @@ namespace Fendemex.Tools.QuanoVan
                     // The first row decides the mode: if it has an id, every row must have one and
                     // rows with the same id are merged into one pager; if not, the row number
                     // becomes the id.
-                    ignoreDuplicatePagerId = !string.IsNullOrEmpty(pagerId);
+                    withPagerIds = !string.IsNullOrEmpty(pagerId);
                     parsingFirst = false;
                 }
 
                 // Verify sheet is either fully id based, or none
-                if (string.IsNullOrEmpty(pagerId) == ignoreDuplicatePagerId)
+                if (string.IsNullOrEmpty(pagerId) == withPagerIds)
                     throw new Exception(string.Format("Fehler: Zeile {0} - entweder müssen alle Pager eine Identnummer haben, oder keiner", pgRow));
 
                 // Assign row number for profile
@@ -972,7 +972,7 @@ namespace Fendemex.Tools.QuanoVan
                 // In id mode a repeated id (e.g. rows 20 and 35 both "1234") extends the existing
                 // pager, so its profiles keep accumulating and duplicate profile numbers are then
                 // reported by ParseProfile.
-                if (ignoreDuplicatePagerId && _uff.pagerIdToPager.ContainsKey(pagerId))
+                if (withPagerIds && _uff.pagerIdToPager.ContainsKey(pagerId))
                 {
                     // Already parsed
                     p = _uff.pagerIdToPager[pagerId];

@@ -205,11 +205,11 @@ namespace Fendemex.Tools.QuanoVan
         {
             _settings = new Settings();
             _settings.SetDefaults();
-            string dummyToParse;
+            string parserName;
             List<DataPosition> positions;
 
             // lese die Versionsbeschreibung mit den relativen Offsets der Version 2.9 ein.
-            VersionDescription.Match("2.9", _settings.VersionDescriptions, out dummyToParse, out positions); 
+            VersionDescription.Match("2.9", _settings.VersionDescriptions, out parserName, out positions); 
 
             // Der wahre Wert intressiert nicht, wir brauchen nur die Positionen der Version 2.9.
             // erstellt aus den Positionen die resolvedName-Liste - (Name,Pos,PosStr)
@@ -447,13 +447,13 @@ namespace Fendemex.Tools.QuanoVan
         {
             // 2 von 4.13g FloriPlan und 4.0 haben leere Spalten zwischen den Einzel-RICs und Pager RICs!
             // Definition: Spalte ist leer, wenn in den Zeilen bis zur RIC-Zeile alle Felder leer sind
-            string fourFirst = string.Empty;
+            string columnText = string.Empty;
             for (int tmpRow = 1; tmpRow <= ricPos.Row; tmpRow++)
             {
-                fourFirst += GetTextForPos(new ExcelPosition(ricPos.Column, tmpRow));
+                columnText += GetTextForPos(new ExcelPosition(ricPos.Column, tmpRow));
             }
 
-            if (String.IsNullOrEmpty(fourFirst))
+            if (String.IsNullOrEmpty(columnText))
             {
                 ricPos.Column++;
             }
@@ -627,10 +627,10 @@ namespace Fendemex.Tools.QuanoVan
 
             // Zunächst feststellen, ob LG-Maske ein- oder ausgeschaltet ist
             ExcelPosition lgPos = new ExcelPosition(_resolvedNames["LGMaske"].pos);
-            string ergString = GetTextForPos(lgPos).ToLower();
+            string lgMaskStr = GetTextForPos(lgPos).ToLower();
             // Checks whether the lowercased cell contains "ein" but not "nein". For example, "Ein"
             // and "LG-Maske ein" both turn the mask on, "Nein" does not.
-            _uff.LGMaskOn = (ergString.IndexOf("ein") >= 0 && ergString.IndexOf("nein") < 0);
+            _uff.LGMaskOn = (lgMaskStr.IndexOf("ein") >= 0 && lgMaskStr.IndexOf("nein") < 0);
 
             // Lese die RICs ein
             // Mehrfachadressierbare RICs und Einzel-RIC-Vorlagen (Spalte AP.....)
@@ -920,7 +920,7 @@ namespace Fendemex.Tools.QuanoVan
             bool withPagerIds = false;
             while (actPgRow <= rowBoundry)
             {
-                Pager pgTmp;
+                Pager pager;
                 string pgId = GetTextForPos(actPgRow, actPgColumn);
 
                 // der erste Pager legt fest, ob alle Pager eine Identnummer haben
@@ -944,28 +944,28 @@ namespace Fendemex.Tools.QuanoVan
                 // are kept from the first row, and the new rows' profiles are added to it.
                 if (!withPagerIds || !_uff.pagerIdToPager.ContainsKey(pgId))
                 {
-                    pgTmp = new Pager();
-                    pgTmp.SerialNumber = GetTextForPos(actPgRow, actPgColumn + OffsetFirstPagerPos_SerialNo).ToUpper();
-                    pgTmp.DeviceId = GetTextForPos(actPgRow, actPgColumn + OffsetFirstPagerPos_DeviceID);
-                    pgTmp.PagerId = pgId;
-                    _uff.Pagers.Add(pgTmp);
-                    _uff.pagerIdToPager[pgTmp.PagerId] = pgTmp;
+                    pager = new Pager();
+                    pager.SerialNumber = GetTextForPos(actPgRow, actPgColumn + OffsetFirstPagerPos_SerialNo).ToUpper();
+                    pager.DeviceId = GetTextForPos(actPgRow, actPgColumn + OffsetFirstPagerPos_DeviceID);
+                    pager.PagerId = pgId;
+                    _uff.Pagers.Add(pager);
+                    _uff.pagerIdToPager[pager.PagerId] = pager;
 
-                    pgTmp.Type = PagerType.PagerTypeFromPublicName(GetTextForPos(actPgRow, actPgColumn + OffsetFirstPagerPos_PagerType));
-                    pgTmp.HybridAlarm = GetTextForPos(actPgRow, actPgColumn + OffsetFirstPagerPos_Hybrid) == "1";
-                    pgTmp.Pin = GetTextForPos(actPgRow, actPgColumn + OffsetFirstPagerPos_Pin);
-                    pgTmp.CustomText = GetTextForPos(actPgRow, actPgColumn + OffsetFirstPagerPos_CustomText);
+                    pager.Type = PagerType.PagerTypeFromPublicName(GetTextForPos(actPgRow, actPgColumn + OffsetFirstPagerPos_PagerType));
+                    pager.HybridAlarm = GetTextForPos(actPgRow, actPgColumn + OffsetFirstPagerPos_Hybrid) == "1";
+                    pager.Pin = GetTextForPos(actPgRow, actPgColumn + OffsetFirstPagerPos_Pin);
+                    pager.CustomText = GetTextForPos(actPgRow, actPgColumn + OffsetFirstPagerPos_CustomText);
 
-                    pgTmp.GSMInfo = ParseGSMInfo(pgTmp, actPgRow, actPgColumn + OffsetFirstPagerPos_GSMInfo);
+                    pager.GSMInfo = ParseGSMInfo(pager, actPgRow, actPgColumn + OffsetFirstPagerPos_GSMInfo);
                 }
                 else
                 {
-                    pgTmp = _uff.pagerIdToPager[pgId];
+                    pager = _uff.pagerIdToPager[pgId];
                 }
-                pgTmp.SheetRows.Add(actPgRow);
+                pager.SheetRows.Add(actPgRow);
 
                 // Profile des Pager einlesen, Zeilenzahl wird dabei angepasst
-                pgTmp.Profiles = ParseProfiles(pgTmp, ref actPgRow, actPgColumn);
+                pager.Profiles = ParseProfiles(pager, ref actPgRow, actPgColumn);
 
                 // Parsing stops at the first row whose pager type is non-empty but not among the
                 // parsed types.
