@@ -93,7 +93,7 @@ namespace Fendemex.Tools.QuanoVan
         private const int OffsetRicPos_RICName = 22; // 0-based!
         private const int OffsetRicPos_Selections = 25;
 
-        #region IParsor
+        #region IParser
 
         public string[] NamesToResolve
         {
@@ -104,7 +104,7 @@ namespace Fendemex.Tools.QuanoVan
 
         /// <summary>
         /// Sets the sheet that contains the FloriRelevant data (any version)
-        /// Note: The sheet is valid and owned by the ParsorQueue that you get asked for parsors
+        /// Note: The sheet is valid and owned by the caller that got this parser from the ParserFactory
         /// </summary>
         public string[,] SheetData
         {
@@ -114,7 +114,7 @@ namespace Fendemex.Tools.QuanoVan
 
         /// <summary>
         /// Sets the Excel file that contains the FloriRelevant data (any version)
-        /// Given to each Parsor for querrying only!
+        /// Given to each parser for querying only!
         /// </summary>
         public string InputFileName
         {
@@ -122,7 +122,7 @@ namespace Fendemex.Tools.QuanoVan
             set { _inputFileName = value; }
         }
 
-        #endregion // IParsor
+        #endregion // IParser
 
         // -----------------------------------------
 
@@ -1063,7 +1063,7 @@ namespace Fendemex.Tools.QuanoVan
         #endregion // Parse & Validate
 
         // -----------------------------------------
-        #region IParsor
+        #region IParser
 
         public UnifiedFloriFormat Parse()
         {
@@ -1097,7 +1097,7 @@ namespace Fendemex.Tools.QuanoVan
 
 
 
-        #endregion // IParsor
+        #endregion // IParser
 
         // -----------------------------------------
 

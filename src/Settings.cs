@@ -16,7 +16,7 @@ namespace Fendemex.Tools.QuanoVan
     [Serializable]
     public class Settings : ICloneable
     {
-        #region Synamic Properties
+        #region Dynamic Properties
         [Category("Pager Types"), DisplayName("PagerTypes"), Description("Names/Capabilities of known pagers")]
         public List<PagerType> PagerTypes { get; set; }
 
