@@ -16,7 +16,7 @@ namespace Fendemex.Tools.QuanoVan
 
                     try
                     {
-                        settings.Load("Fendemex.Tools.QuanoVan.xml");
+                        settings.Load(Settings.SettingsFileName);
                     }
                     catch
                     {
@@ -44,7 +44,7 @@ namespace Fendemex.Tools.QuanoVan
         public Converter()
         {
             // Writes the settings back at once, so a missing file is recreated with the defaults.
-            Settings.Save("Fendemex.Tools.QuanoVan.xml");
+            Settings.Save(Settings.SettingsFileName);
         }
     }
 }

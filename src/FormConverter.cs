@@ -112,7 +112,7 @@ namespace Fendemex.Tools.QuanoVan
                     List<string> sheetNames = excel.SheetNames.ToList();
 
                     //remove all sheets which are not for pager programming
-                    List<string> sheetsToRemove = new List<string>{ "Fixmeldungen", "deckblatt", "ricbestellungrückgabe" };
+                    List<string> sheetsToRemove = new List<string>{ FixText.FixtextSheetName, "deckblatt", "ricbestellungrückgabe" };
                     // Only the first sheet whose lowercased name starts with each ignore word is
                     // removed. A second sheet with the same prefix stays in the list.
                     foreach (var sheetToIgnore in sheetsToRemove)
@@ -555,7 +555,7 @@ namespace Fendemex.Tools.QuanoVan
             // most recently is kept for the next start.
             SaveConfigSettings();
 
-            _converter.Settings.Save("Fendemex.Tools.QuanoVan.xml");
+            _converter.Settings.Save(Settings.SettingsFileName);
             return true;
         }
 
