@@ -28,7 +28,7 @@ namespace Fendemex.Tools.QuanoVan.Excel
             int col_result = 0;
             for (int i = col.Length - 1; i >= 0; i--)
             {
-                int n = (int)col[i] - 64;
+                int n = col[i] - 64;
                 col_result += n * (int)Math.Pow(26, col.Length - i - 1);
             }
 
